@@ -91,9 +91,9 @@ namespace DaPlug
                                             Function.Call(Hash.REMOVE_WEAPON_FROM_PED, Game.Player.Character.Handle, currentWeaponHash);
 
                                             // Calculate the price after 10% decrease
-                                            int decreasedPrice = (int)(0.1f * weaponPrice);
+                                            int priceDecrease = (int)(0.1f * weaponPrice);
                                             // Add the decreased price to the player's money
-                                            Game.Player.Money += weaponPrice - decreasedPrice;
+                                            Game.Player.Money += weaponPrice - priceDecrease;
 
                                             pedBlip?.Remove();
                                             currentPed.Task.ClearAll();
