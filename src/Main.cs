@@ -383,11 +383,11 @@ namespace DaPlug
 
         private bool IsPositionSuitableForPedestrian(Vector3 position, Vector3 center)
         {
-            bool isNotPed = !Function.Call<bool>(Hash.IS_POINT_ON_ROAD, position.X, position.Y, position.Z, 0);
+            bool isNotOnRoad = !Function.Call<bool>(Hash.IS_POINT_ON_ROAD, position.X, position.Y, position.Z, 0);
             bool isNotVehicle = !Function.Call<bool>((Hash)14965638415315453347UL, position.X, position.Y, position.Z);
             bool isNotTooClose = Vector3.Distance(position, center) > 10f;
 
-            return isNotPed && isNotVehicle && isNotTooClose;
+            return isNotOnRoad && isNotVehicle && isNotTooClose;
         }
 
         private PedHash GetRandomPedestrianHash()
